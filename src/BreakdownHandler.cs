@@ -63,7 +63,8 @@ namespace TellaDor.HUD {
             InitializeAdditionalBreakdowns();
         }
 
-        public BreakdownHandler(HDES_BP_Breakdown descriptor, TellaDor.Services.ICoroutineService coroutineService) {
+        public BreakdownHandler(HDES_BP_Breakdown descriptor, TellaDor.Services.ICoroutineService coroutineService)
+            : this((HDES_Breakdown) descriptor, coroutineService) {
         }
 
         /// <summary>
@@ -134,8 +135,8 @@ namespace TellaDor.HUD {
                             continue;
                         }
 
-                        // Records the last id passed in, whether it is being lit or cleared, so
-                        // LateCall can bring it back after the door warning.
+                        // Records the last id passed in, whether it is being lit or cleared;
+                        // LateCall brings it back after the door warning only if it was lit.
                         CurrentId = id;
                         SetActive(b.Value.Sprite, value);
                     }
@@ -151,6 +152,9 @@ namespace TellaDor.HUD {
         /// seconds.
         /// </summary>
         internal void SetLockedDoor(bool value) {
+            if (!_descriptor.LockedDoors)
+                return;
+
             SetActive(_descriptor.LockedDoors, value);
             if (value)
                 _coroutineService.StartCoroutine(this, LateCall(3f, _descriptor.LockedDoors));
@@ -158,14 +162,17 @@ namespace TellaDor.HUD {
 
         /// <summary>
         /// Hides the current additional icon while the door warning is up, then after the wait
-        /// hides the image and relights that icon. Relighting still goes through the engine/key
-        /// gate.
+        /// hides the image and relights that icon if it was lit when the warning came up.
+        /// Relighting still goes through the engine/key gate.
         /// </summary>
         System.Collections.Generic.IEnumerator<float> LateCall(float seconds, Image image) {
+            bool wasLit = _additionalBreakdowns.TryGetValue(CurrentId, out BreakdownSettings current)
+                && current.Sprite && current.Sprite.color.a > 0;
             SetAdditionalBreakdownState(CurrentId, false);
             yield return TellaDor.Services.CoroutineUtils.WaitForSeconds(seconds);
             SetActive(image, false);
-            SetAdditionalBreakdownState(CurrentId, true);
+            if (wasLit)
+                SetAdditionalBreakdownState(CurrentId, true);
         }
 
 

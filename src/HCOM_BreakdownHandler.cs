@@ -94,6 +94,9 @@ namespace TellaDor.HUD {
 
             if (_descriptor.LowCooling)
                 AddSprite(DataBusKey.LowCooling, _descriptor.LowCooling);
+
+            if (_descriptor.TirePressure)
+                AddSprite(DataBusKey.TirePressureFailure, _descriptor.TirePressure);
         }
 
         /// <summary>
@@ -193,7 +196,8 @@ namespace TellaDor.HUD {
         /// </summary>
         protected override void DisplayIndicators(bool state) {
             base.DisplayIndicators(state);
-            SetActive(_descriptor.MotorFailure, _isEngineFailure || _isOverheatingFailure);
+            if (ObjectUtil.IsNotNull(_descriptor.MotorFailure))
+                SetActive(_descriptor.MotorFailure, _isEngineFailure || _isOverheatingFailure);
             if (ObjectUtil.IsNotNull(_descriptor.LockedDoors))
                 SetActive(_descriptor.LockedDoors, false);
 
@@ -234,7 +238,8 @@ namespace TellaDor.HUD {
         void OnOverheating(DataBusObject obj) {
             _isOverheatingFailure = (bool) obj.Value;
             _breakdownHandler.SetBreakdownState(Breakdown.Id.Overheating, _isOverheatingFailure);
-            _breakdownHandler.SetBreakdownState(Breakdown.Id.EngineFailure, _isOverheatingFailure || _isEngineFailure);
+            if (ObjectUtil.IsNotNull(_descriptor.MotorFailure))
+                _breakdownHandler.SetBreakdownState(Breakdown.Id.EngineFailure, _isOverheatingFailure || _isEngineFailure);
         }
 
         void OnEngineFailure(DataBusObject obj) {

@@ -1,4 +1,7 @@
 using BreakdownHud;
+using TellaDor.Services;
+using UnityEngine.UI;
+using VehicleDynamics;
 using Xunit;
 
 namespace TellaDor.HUD.Tests {
@@ -46,9 +49,16 @@ namespace TellaDor.HUD.Tests {
         }
 
         [Fact]
-        public void PlainIndicatorsFollowTheirKeys() {
+        public void TheLockedDoorWarningBringsBackNoClearedIcon() {
+            Assert.Equal("AdditionalInfoFrame", Shown("EngineRunning true", "Puncture true", "Puncture false", "door 0", "wait 3"));
+        }
+
+        [Fact]
+        public void PlainIndicatorsFollowTheirKeysTyrePressureIncluded() {
             Assert.Equal("OilFailure AdditionalInfoFrame", Shown("EngineRunning true", "OilFailure true"));
-            Assert.Equal("AdditionalInfoFrame", Shown("OilFailure false"));
+            Assert.Equal("TirePressure OilFailure AdditionalInfoFrame", Shown("TirePressureFailure true"));
+            Assert.Equal("OilFailure AdditionalInfoFrame", Shown("TirePressureFailure false"));
+            Assert.Equal("", Shown("TirePressureFailure true", "EngineRunning false"));
         }
 
         [Fact]
@@ -69,6 +79,8 @@ namespace TellaDor.HUD.Tests {
 
         [Theory]
         [InlineData("Puncture FuelFailure")]
+        [InlineData("MotorFailure")]
+        [InlineData("LockedDoors")]
         public void UnassignedIconsAreSkippedAndTheRestStillWork(string unassigned) {
             BreakdownHudHost host = new BreakdownHudHost(unassigned.Split(' '));
             string[] lines = { "EngineRunning true", "NoFuel true", "Overheating true", "Puncture true",
@@ -80,6 +92,17 @@ namespace TellaDor.HUD.Tests {
             }
             Assert.Contains("OverHeatedMotor", host.VisibleIcons());
             Assert.Contains("OilFailure", host.VisibleIcons());
+        }
+
+        [Fact]
+        public void AHandlerBuiltFromABPDescriptorDrivesItsIcons() {
+            HDES_BP_Breakdown descriptor = new HDES_BP_Breakdown { FuelFailure = new Image() };
+            BreakdownHandler handler = new BreakdownHandler(descriptor, new CoroutineService());
+            handler.SetBreakdownState(Breakdown.Id.NoFuel, true);
+            Assert.Equal(0f, descriptor.FuelFailure.color.a);
+            handler.IsEngineRunning = true;
+            handler.SetBreakdownState(Breakdown.Id.NoFuel, true);
+            Assert.Equal(1f, descriptor.FuelFailure.color.a);
         }
     }
 }
