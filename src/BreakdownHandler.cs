@@ -40,6 +40,11 @@ namespace TellaDor.HUD {
         } = -1;
 
         /// <summary>
+        /// The last value passed in for CurrentId while the gate was open.
+        /// </summary>
+        bool _currentValue;
+
+        /// <summary>
         /// Holds only the icons the descriptor assigns, so looking up an id that was left out
         /// throws KeyNotFoundException.
         /// </summary>
@@ -135,9 +140,10 @@ namespace TellaDor.HUD {
                             continue;
                         }
 
-                        // Records the last id passed in, whether it is being lit or cleared;
-                        // LateCall brings it back after the door warning only if it was lit.
+                        // Records the last id and value passed in; LateCall brings that icon back
+                        // after the door warning only if it was lit then and is not cleared since.
                         CurrentId = id;
+                        _currentValue = value;
                         SetActive(b.Value.Sprite, value);
                     }
                 }
@@ -162,16 +168,17 @@ namespace TellaDor.HUD {
 
         /// <summary>
         /// Hides the current additional icon while the door warning is up, then after the wait
-        /// hides the image and relights that icon if it was lit when the warning came up.
-        /// Relighting still goes through the engine/key gate.
+        /// hides the image and relights that icon if it was lit when the warning came up and was
+        /// not cleared during it. Relighting still goes through the engine/key gate.
         /// </summary>
         System.Collections.Generic.IEnumerator<float> LateCall(float seconds, Image image) {
             bool wasLit = _additionalBreakdowns.TryGetValue(CurrentId, out BreakdownSettings current)
                 && current.Sprite && current.Sprite.color.a > 0;
-            SetAdditionalBreakdownState(CurrentId, false);
+            if (wasLit)
+                SetActive(current.Sprite, false);
             yield return TellaDor.Services.CoroutineUtils.WaitForSeconds(seconds);
             SetActive(image, false);
-            if (wasLit)
+            if (wasLit && _currentValue)
                 SetAdditionalBreakdownState(CurrentId, true);
         }
 

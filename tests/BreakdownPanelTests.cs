@@ -51,6 +51,7 @@ namespace TellaDor.HUD.Tests {
         [Fact]
         public void TheLockedDoorWarningBringsBackNoClearedIcon() {
             Assert.Equal("AdditionalInfoFrame", Shown("EngineRunning true", "Puncture true", "Puncture false", "door 0", "wait 3"));
+            Assert.Equal("AdditionalInfoFrame", Shown("Puncture true", "door 0", "Puncture false", "wait 3"));
         }
 
         [Fact]
