@@ -279,7 +279,7 @@ namespace TellaDor.HUD {
         /// A door that fails to close and a ramp that fails to retract both show the same
         /// locked-door warning.
         /// </summary>
-        void OnCloseFailed(int arg1, Door arg2) {
+        void OnCloseFailed(int doorIndex, Door door) {
             OnRetractingFailed();
         }
 
