@@ -171,7 +171,7 @@ namespace TellaDor.HUD {
         /// hides the image and relights that icon if it was lit when the warning came up and was
         /// not cleared during it. Relighting still goes through the engine/key gate.
         /// </summary>
-        System.Collections.Generic.IEnumerator<float> LateCall(float seconds, Image image) {
+        IEnumerator<float> LateCall(float seconds, Image image) {
             bool wasLit = _additionalBreakdowns.TryGetValue(CurrentId, out BreakdownSettings current)
                 && current.Sprite && current.Sprite.color.a > 0;
             if (wasLit)
@@ -203,7 +203,7 @@ namespace TellaDor.HUD {
         /// <summary>
         /// Shows or hides by alpha only (1 or 0); the GameObject stays active and keeps its layout.
         /// </summary>
-        public void SetActive(UnityEngine.UI.Graphic graphic, bool set) {
+        public void SetActive(Graphic graphic, bool set) {
             var spriteColor = graphic.color;
             spriteColor.a = set ? 1 : 0;
             graphic.color = spriteColor;

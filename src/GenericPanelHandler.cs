@@ -116,7 +116,7 @@ namespace TellaDor.HUD {
         /// <summary>
         /// Shows or hides by alpha only (1 or 0).
         /// </summary>
-        public void SetActive(UnityEngine.UI.Graphic graphic, bool set) {
+        public void SetActive(Graphic graphic, bool set) {
             var spriteColor = graphic.color;
             spriteColor.a = set ? 1 : 0;
             graphic.color = spriteColor;
